@@ -1,17 +1,31 @@
 #!/bin/bash
 # ./run.sh test     installs what is missing, builds, and runs all tests
+# It starts socat and the board stand-in (stubs/) and ends them when they are done.
 set -e
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v socat >/dev/null; then
     apt-get update
-    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel xvfb xauth
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel xvfb xauth socat gcc
 fi
 
 dotnet build -v q -nologo tests/Tests.csproj
+mkdir -p stubs/bin
+gcc -shared -fPIC -o stubs/bin/ptyioctl.so stubs/ptyioctl.c -ldl
+mcs -out:stubs/bin/Board.exe stubs/Board.cs
 
-RUN="mono"
+DIR=$(mktemp -d)
+trap 'kill $(jobs -p) 2>/dev/null; wait; rm -rf "$DIR"' EXIT
+# COM1: the board stand-in with its starting state; COM2: the same board, silent.
+socat pty,raw,echo=0,link="$DIR/COM1" pty,raw,echo=0,link="$DIR/board1" &
+socat pty,raw,echo=0,link="$DIR/COM2" pty,raw,echo=0,link="$DIR/board2" &
+while [ ! -e "$DIR/board1" ] || [ ! -e "$DIR/board2" ]; do sleep 0.1; done
+mono stubs/bin/Board.exe "$DIR/board1" stubs/board.txt &
+mono stubs/bin/Board.exe "$DIR/board2" stubs/board.txt stumm=1 &
+
+RUN="env LD_PRELOAD=$PWD/stubs/bin/ptyioctl.so mono"
 [ -n "$DISPLAY" ] || RUN="xvfb-run -a $RUN"
 case "$1" in
-    test) $RUN ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/net48/Tests.dll ;;
+    test) USB_PORT="$DIR/COM1" USB_PORT_STUMM="$DIR/COM2" $RUN \
+        ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/net48/Tests.dll ;;
     *) echo "usage: $0 test"; exit 2 ;;
 esac
