@@ -1,6 +1,7 @@
 #!/bin/bash
 # ./run.sh test     installs what is missing, builds, and runs all tests
-# It starts socat and the board stand-in (stubs/) and ends them when they are done.
+# ./run.sh example  the same install and build, then runs the example against the board stand-in
+# Both start socat and the board stand-in (stubs/) and end them when they are done.
 set -e
 cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v socat >/dev/null; then
@@ -9,6 +10,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
 fi
 
 dotnet build -v q -nologo tests/Tests.csproj
+dotnet build -v q -nologo example/Example.csproj
 mkdir -p stubs/bin
 gcc -shared -fPIC -o stubs/bin/ptyioctl.so stubs/ptyioctl.c -ldl
 mcs -out:stubs/bin/Board.exe stubs/Board.cs
@@ -27,5 +29,6 @@ RUN="env LD_PRELOAD=$PWD/stubs/bin/ptyioctl.so mono"
 case "$1" in
     test) USB_PORT="$DIR/COM1" USB_PORT_STUMM="$DIR/COM2" $RUN \
         ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/net48/Tests.dll ;;
-    *) echo "usage: $0 test"; exit 2 ;;
+    example) $RUN example/bin/Debug/net48/Example.exe "$DIR/COM1" ;;
+    *) echo "usage: $0 test|example"; exit 2 ;;
 esac
