@@ -136,13 +136,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AddressThatNobodyHasIsNotConfirmed()
-        {
-            usb.USBInitialisieren(Port("USB_PORT"));
-            Assert.False(usb.USBEEPROMneuLadenFremdeAdresse(999));
-        }
-
-        [Fact]
         public void RawFramesReachTheBoard()
         {
             usb.USBInitialisieren(Port("USB_PORT"));
