@@ -64,6 +64,16 @@ namespace Tests
             Assert.Equal(2, dgv.RowCount);
             Assert.Equal(new object[] { "1", "2", "3" }, dgv.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
             Assert.Equal(new object[] { "4", "5", "6" }, dgv.Rows[1].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+
+            // without a header line the first line is a row and the header texts stay
+            csv.GetCsvFileInDataGridview(strPfad, ",", dgv, false, false);
+            Assert.Equal(new[] { "A", "B", "C" }, dgv.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+            Assert.Equal(new object[] { "A", "B", "C" }, dgv.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+            Assert.Equal(3, dgv.RowCount);
+
+            csv.GetCsvFileInDataGridview(Datei("h.csv", "X,Y,Z\n", new UTF8Encoding(false)), ",", dgv, true, false);
+            Assert.Equal(new[] { "X", "Y", "Z" }, dgv.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+            Assert.Equal(0, dgv.RowCount);
         }
 
         [Fact]
@@ -95,7 +105,7 @@ namespace Tests
                 csv.ListviewInCsvDateiSpeichern(Liste(), "Messwerte", "Liste speichern", ";", true, false);
             }
 
-            Assert.Equal(new[] { "Messwerte", "", "\"Nr\";\"Name\";", "1;Lüfter;", "2;Motor;" }, File.ReadAllLines(strPfad));
+            Assert.Equal(new[] { "Messwerte", "", "\"Nr\";\"Name\";", "\"1\";\"Lüfter\";", "\"2\";\"Motor\";" }, File.ReadAllLines(strPfad));
         }
 
         private static Control[] Alle(Control control)

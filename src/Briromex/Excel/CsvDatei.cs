@@ -80,9 +80,15 @@ namespace Briromex.Excel
             var comd = new OleDbCommand("SELECT * FROM [" + strFile.Replace("]", string.Empty) + "]", conn);
             var da = new OleDbDataAdapter(comd);
             conn.Open();
-            // Fill adds one table to DS, which FillDatasetInListView later reads as Tables[0].
-            da.Fill(DS);
-            conn.Close();
+            try
+            {
+                // Fill adds one table to DS, which FillDatasetInListView later reads as Tables[0].
+                da.Fill(DS);
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             return DS;
         }
@@ -117,109 +123,114 @@ namespace Briromex.Excel
                 rdr = new StreamReader(strFilename);
             }
 
-            // Lese Kopf-Zeile
-            bool DoAddColumns = true;
-            int intRowCounter = 0;
-            // The file needs at least one line: on an empty file ReadLine returns null and Split
-            // throws.
-            line = rdr.ReadLine();
-            // StringSplitOptions.None keeps empty fields, so "a;;b" split on ";" still gives three
-            // fields and column positions stay aligned.
-            subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
-
-            // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
-            if (subResult[0].StartsWith(@""""))
+            try
             {
-                // Only one quote at the very start of the line and one at its very end are
-                // removed. For example, "Name;Zahl" split on ";" gives "Name and Zahl", which are
-                // trimmed to Name and Zahl.
-                subResult[0] = subResult[0].Remove(0, 1);
-            }
+                // Lese Kopf-Zeile
+                bool DoAddColumns = true;
+                int intRowCounter = 0;
+                // The file needs at least one line: on an empty file ReadLine returns null and Split
+                // throws.
+                line = rdr.ReadLine();
+                // StringSplitOptions.None keeps empty fields, so "a;;b" split on ";" still gives three
+                // fields and column positions stay aligned.
+                subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
 
-            // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
-            if (subResult[subResult.Count() - 1].EndsWith(@""""))
-            {
-                subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
-                    subResult[subResult.Count() - 1].Length - 1, 1);
-            }
-
-            lv.Clear();
-            lv.GridLines = true;
-            lv.View = View.Details;
-            lv.FullRowSelect = true;
-            
-            lv.Columns.Clear();
-            lv.Items.Clear();
-
-            // Solange noch nicht am Ende der Datei
-            while (line != null)
-            {
-                // Ist die erste Zeile --> Columns anlegen
-                if (DoAddColumns)
+                // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
+                if (subResult[0].StartsWith(@""""))
                 {
-                    // Only the first pass creates columns; every later pass adds one item.
-                    DoAddColumns = false;
-
-                    // Render Columns
-                    for (int i = 0; i < subResult.Count(); i++)
-                    {
-                        lv.Columns.Add(subResult[i]);
-                    }
-
-                    // Für den ersten DatenRow muss hier der Index wieder auf 0 gesetzt werden
-                    intRowCounter = 0;
+                    // Only one quote at the very start of the line and one at its very end are
+                    // removed. For example, "Name;Zahl" split on ";" gives "Name and Zahl", which are
+                    // trimmed to Name and Zahl.
+                    subResult[0] = subResult[0].Remove(0, 1);
                 }
-                else
-                {
-                    // add data rows (ab Row 2)
 
-                    // Datenzeilen aufbauen
-                    if (subResult.Count() > 0)
+                // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
+                if (subResult[subResult.Count() - 1].EndsWith(@""""))
+                {
+                    subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
+                        subResult[subResult.Count() - 1].Length - 1, 1);
+                }
+
+                lv.Clear();
+                lv.GridLines = true;
+                lv.View = View.Details;
+                lv.FullRowSelect = true;
+            
+                lv.Columns.Clear();
+                lv.Items.Clear();
+
+                // Solange noch nicht am Ende der Datei
+                while (line != null)
+                {
+                    // Ist die erste Zeile --> Columns anlegen
+                    if (DoAddColumns)
                     {
-                        // Render first SubItems (Text)
-                        lv.Items.Add(subResult[0]);
-                    }
-                    if (subResult.Count() > 1)
-                    {
-                        // Render other SubItems as SubItems
-                        for (int i = 1; i < subResult.Count(); i++)
+                        // Only the first pass creates columns; every later pass adds one item.
+                        DoAddColumns = false;
+
+                        // Render Columns
+                        for (int i = 0; i < subResult.Count(); i++)
                         {
-                            // intRowCounter was incremented when this line was read, so it is one
-                            // ahead of the item index. Split always returns at least one element,
-                            // so every data row adds exactly one item and intRowCounter - 1 is the
-                            // item just added.
-                            lv.Items[intRowCounter - 1].SubItems.Add(subResult[i]);
+                            lv.Columns.Add(subResult[i]);
+                        }
+
+                        // Für den ersten DatenRow muss hier der Index wieder auf 0 gesetzt werden
+                        intRowCounter = 0;
+                    }
+                    else
+                    {
+                        // add data rows (ab Row 2)
+
+                        // Datenzeilen aufbauen
+                        if (subResult.Count() > 0)
+                        {
+                            // Render first SubItems (Text)
+                            lv.Items.Add(subResult[0]);
+                        }
+                        if (subResult.Count() > 1)
+                        {
+                            // Render other SubItems as SubItems
+                            for (int i = 1; i < subResult.Count(); i++)
+                            {
+                                // intRowCounter was incremented when this line was read, so it is one
+                                // ahead of the item index. Split always returns at least one element,
+                                // so every data row adds exactly one item and intRowCounter - 1 is the
+                                // item just added.
+                                lv.Items[intRowCounter - 1].SubItems.Add(subResult[i]);
+                            }
                         }
                     }
-                }
 
-                //  Lese nächste Zeile (evtl. ist das dann NULL)
-                line = rdr.ReadLine();
+                    //  Lese nächste Zeile (evtl. ist das dann NULL)
+                    line = rdr.ReadLine();
 
-                if (line != null)
-                {
-                    subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
-
-                    // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
-                    if (subResult[0].StartsWith(@""""))
+                    if (line != null)
                     {
-                        subResult[0] = subResult[0].Remove(0, 1);
-                    }
+                        subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
 
-                    // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
-                    if (subResult[subResult.Count() - 1].EndsWith(@""""))
-                    {
-                        subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
-                            subResult[subResult.Count() - 1].Length - 1, 1);
-                    }
+                        // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
+                        if (subResult[0].StartsWith(@""""))
+                        {
+                            subResult[0] = subResult[0].Remove(0, 1);
+                        }
 
-                    // Counts the lines read after the header, so the first data line gets 1.
-                    intRowCounter++;
+                        // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
+                        if (subResult[subResult.Count() - 1].EndsWith(@""""))
+                        {
+                            subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
+                                subResult[subResult.Count() - 1].Length - 1, 1);
+                        }
+
+                        // Counts the lines read after the header, so the first data line gets 1.
+                        intRowCounter++;
+                    }
                 }
             }
-
-            // Datei schließen
-            rdr.Close();
+            finally
+            {
+                // Datei schließen
+                rdr.Close();
+            }
 
             lv.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
         }
@@ -244,95 +255,105 @@ namespace Briromex.Excel
                 rdr = new StreamReader(strFilename);
             }
 
-            // Lese Kopf-Zeile
-            int intRowCounter = 0;
-            // Only rows are cleared; the existing columns are kept and reused.
-            dgv.Rows.Clear();
-
-            line = rdr.ReadLine();
-            subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
-
-            // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
-            if (subResult[0].StartsWith(@""""))
+            try
             {
-                subResult[0] = subResult[0].Remove(0, 1);
-            }
+                // Lese Kopf-Zeile
+                int intRowCounter = 0;
+                // Only rows are cleared; the existing columns are kept and reused.
+                dgv.Rows.Clear();
 
-            // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
-            if (subResult[subResult.Count() - 1].EndsWith(@""""))
-            {
-                subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
-                    subResult[subResult.Count() - 1].Length - 1, 1);
-            }
-
-            // hole Kopfzeile (bereits oben geholt)
-            if (line != null)
-            {
-                // Render Columns
-                for (int i = 0; i < subResult.Count(); i++)
-                {
-                    // Overwrites the header texts of existing columns. Columns beyond the field
-                    // count keep their old text.
-                    dgv.Columns[i].HeaderText = subResult[i];
-                }
-            }
-
-            // Hole Datenzeilen
-            line = rdr.ReadLine();
-            // A file with only a header line reaches here with line null, and Split throws.
-            subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
-
-            // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
-            if (subResult[0].StartsWith(@""""))
-            {
-                subResult[0] = subResult[0].Remove(0, 1);
-            }
-
-            // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
-            if (subResult[subResult.Count() - 1].EndsWith(@""""))
-            {
-                subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
-                    subResult[subResult.Count() - 1].Length - 1, 1);
-            }
-
-            // Solange noch nicht am Ende der Datei
-            while (line != null)
-            {
-                // Datenzeilen aufbauen
-                dgv.Rows.Add();
-                for (int i = 0; i < subResult.Count(); i++)
-                {
-                    // Rows.Add() appends in file order, so intRowCounter is the index of the row
-                    // just added. With AllowUserToAddRows set, the empty new row stays after it.
-                    dgv.Rows[intRowCounter].Cells[i].Value = subResult[i];
-                }
-
-                //  Lese nächste Zeile (evtl. ist das dann NULL)
                 line = rdr.ReadLine();
+                subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
 
-                if (line != null)
+                // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
+                if (subResult[0].StartsWith(@""""))
                 {
-                    subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
+                    subResult[0] = subResult[0].Remove(0, 1);
+                }
 
-                    // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
-                    if (subResult[0].StartsWith(@""""))
+                // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
+                if (subResult[subResult.Count() - 1].EndsWith(@""""))
+                {
+                    subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
+                        subResult[subResult.Count() - 1].Length - 1, 1);
+                }
+
+                // hole Kopfzeile (bereits oben geholt)
+                // Without bHeader the first line is already the first data line and sets no header text.
+                if (line != null && bHeader)
+                {
+                    // Render Columns
+                    for (int i = 0; i < subResult.Count(); i++)
                     {
-                        subResult[0] = subResult[0].Remove(0, 1);
+                        // Overwrites the header texts of existing columns. Columns beyond the field
+                        // count keep their old text.
+                        dgv.Columns[i].HeaderText = subResult[i];
+                    }
+                }
+
+                // Hole Datenzeilen
+                if (bHeader)
+                {
+                    line = rdr.ReadLine();
+                }
+                // A file with only a header line reaches here with line null: it splits as one empty
+                // field, and the loop below adds no row.
+                subResult = (line ?? string.Empty).Split(new[] { strTrennzeichen }, StringSplitOptions.None);
+
+                // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
+                if (subResult[0].StartsWith(@""""))
+                {
+                    subResult[0] = subResult[0].Remove(0, 1);
+                }
+
+                // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
+                if (subResult[subResult.Count() - 1].EndsWith(@""""))
+                {
+                    subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
+                        subResult[subResult.Count() - 1].Length - 1, 1);
+                }
+
+                // Solange noch nicht am Ende der Datei
+                while (line != null)
+                {
+                    // Datenzeilen aufbauen
+                    dgv.Rows.Add();
+                    for (int i = 0; i < subResult.Count(); i++)
+                    {
+                        // Rows.Add() appends in file order, so intRowCounter is the index of the row
+                        // just added. With AllowUserToAddRows set, the empty new row stays after it.
+                        dgv.Rows[intRowCounter].Cells[i].Value = subResult[i];
                     }
 
-                    // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
-                    if (subResult[subResult.Count() - 1].EndsWith(@""""))
-                    {
-                        subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
-                            subResult[subResult.Count() - 1].Length - 1, 1);
-                    }
+                    //  Lese nächste Zeile (evtl. ist das dann NULL)
+                    line = rdr.ReadLine();
 
-                    intRowCounter++;
+                    if (line != null)
+                    {
+                        subResult = line.Split(new[] { strTrennzeichen }, StringSplitOptions.None);
+
+                        // Bei Kyocera kommt ein " am Anfang. Deshalb entfernen
+                        if (subResult[0].StartsWith(@""""))
+                        {
+                            subResult[0] = subResult[0].Remove(0, 1);
+                        }
+
+                        // Bei Kyocera kommt ein " am Ende. Deshalb entfernen
+                        if (subResult[subResult.Count() - 1].EndsWith(@""""))
+                        {
+                            subResult[subResult.Count() - 1] = subResult[subResult.Count() - 1].Remove(
+                                subResult[subResult.Count() - 1].Length - 1, 1);
+                        }
+
+                        intRowCounter++;
+                    }
                 }
             }
-
-            // Datei schließen
-            rdr.Close();
+            finally
+            {
+                // Datei schließen
+                rdr.Close();
+            }
 
             // CheckBox-Spalte anlegen
             var dgvCkBx = new DataGridViewCheckBoxColumn();
@@ -375,59 +396,64 @@ namespace Briromex.Excel
                     // byte order mark, whatever encoding the data was read with.
                     var sw = new StreamWriter(strFilename);
 
-                    // Kopfzeile
-                    strData = strCSV_Kopf;
-                    // File layout: the caption strCSV_Kopf, an empty line, the header row, then
-                    // one line per item.
-                    sw.WriteLine(strData);
-
-                    // Leerzeile einfügen
-                    strData = string.Empty;
-                    // strData is empty after this, so the header row starts from nothing.
-                    sw.WriteLine(strData);
-
-                    // Spaltenüberschriften setzen (+ Texttrenner " einmalig)
-                    for (int column = 0; column < lvDaten.Columns.Count; column++)
+                    try
                     {
-                        // Mit oder ohne Texttrenner?
-                        if (bTexttrenner)
-                        {
-                            // Mit Texttrenner (") 
-                            strData += @"""" + lvDaten.Columns[column].Text + '"' + strCSV_Trennzeichen;
-                        }
-                        else
-                        {
-                            // Ohne Texttrenner
-                            strData += lvDaten.Columns[column].Text + strCSV_Trennzeichen;
-                        }
-                    }
-
-                    // Here the header row keeps its trailing delimiter, and the data rows below
-                    // are written without quotes even when bTexttrenner is set.
-                    sw.WriteLine(strData);
-
-                    intRows = lvDaten.Items.Count;
-                    // The column count comes from the first item. Every item needs at least that
-                    // many subitems or SubItems[column] throws, and extra subitems are not
-                    // written.
-                    intCols = lvDaten.Items[0].SubItems.Count;
-
-                    // kopiere Listview-Daten in CSV
-                    for (int row = 0; row < intRows; row++)
-                    {
-                        // Hauptdaten übernehmen
-                        strData = lvDaten.Items[row].Text + strCSV_Trennzeichen;
-
-                        // Unterdaten übernehmen
-                        for (int column = 1; column < intCols; column++)
-                        {
-                            strData += lvDaten.Items[row].SubItems[column].Text + strCSV_Trennzeichen;
-                        }
-
+                        // Kopfzeile
+                        strData = strCSV_Kopf;
+                        // File layout: the caption strCSV_Kopf, an empty line, the header row, then
+                        // one line per item.
                         sw.WriteLine(strData);
-                    }
 
-                    sw.Close();
+                        // Leerzeile einfügen
+                        strData = string.Empty;
+                        // strData is empty after this, so the header row starts from nothing.
+                        sw.WriteLine(strData);
+
+                        // Spaltenüberschriften setzen (+ Texttrenner " einmalig)
+                        for (int column = 0; column < lvDaten.Columns.Count; column++)
+                        {
+                            // Mit oder ohne Texttrenner?
+                            if (bTexttrenner)
+                            {
+                                // Mit Texttrenner (") 
+                                strData += @"""" + lvDaten.Columns[column].Text + '"' + strCSV_Trennzeichen;
+                            }
+                            else
+                            {
+                                // Ohne Texttrenner
+                                strData += lvDaten.Columns[column].Text + strCSV_Trennzeichen;
+                            }
+                        }
+
+                        // Here the header row and the data rows below keep their trailing delimiter.
+                        sw.WriteLine(strData);
+
+                        intRows = lvDaten.Items.Count;
+                        // The column count comes from the first item. Every item needs at least that
+                        // many subitems or SubItems[column] throws, and extra subitems are not
+                        // written.
+                        intCols = lvDaten.Items[0].SubItems.Count;
+
+                        // kopiere Listview-Daten in CSV (+ Texttrenner falls gewünscht)
+                        string strTexttrenner = bTexttrenner ? @"""" : string.Empty;
+                        for (int row = 0; row < intRows; row++)
+                        {
+                            // Hauptdaten übernehmen
+                            strData = strTexttrenner + lvDaten.Items[row].Text + strTexttrenner + strCSV_Trennzeichen;
+
+                            // Unterdaten übernehmen
+                            for (int column = 1; column < intCols; column++)
+                            {
+                                strData += strTexttrenner + lvDaten.Items[row].SubItems[column].Text + strTexttrenner + strCSV_Trennzeichen;
+                            }
+
+                            sw.WriteLine(strData);
+                        }
+                    }
+                    finally
+                    {
+                        sw.Close();
+                    }
 
                     if (bMeldung)
                     {
@@ -459,70 +485,75 @@ namespace Briromex.Excel
                 // first.
                 var sw = new StreamWriter(strFilename);
 
-                // Spaltenüberschriften setzen (+ Texttrenner " einmalig)
-                strData = string.Empty;
-                for (int column = 0; column < lvDaten.Columns.Count; column++)
+                try
                 {
-                    // Mit oder ohne Texttrenner?
-                    if (bTexttrenner)
-                    {
-                        // Mit Texttrenner (") 
-                        strData += @"""" + lvDaten.Columns[column].Text + '"' + strCSV_Trennzeichen;
-                    }
-                    else
-                    {
-                        // Ohne Texttrenner
-                        strData += lvDaten.Columns[column].Text + strCSV_Trennzeichen;
-                    }
-                }
-                // Removes exactly one character, which is the whole trailing delimiter only when
-                // it is one character long: "a;b;" becomes "a;b". With no columns strData is empty
-                // and Remove throws.
-                strData = strData.Remove(strData.Length - 1);
-                sw.WriteLine(strData);
-
-                intRows = lvDaten.Items.Count;
-                // Taken from the first item, so each item needs at least that many subitems.
-                intCols = lvDaten.Items[0].SubItems.Count;
-
-                // kopiere Listview-Daten in CSV
-                for (int row = 0; row < intRows; row++)
-                {
-
-                    // Hauptdaten übernehmen (+ Texttrenner falls gewünscht)
-                    if (bTexttrenner)
-                    {
-                        // Mit Texttrenner (") 
-                        strData = @"""" + lvDaten.Items[row].Text + '"' + strCSV_Trennzeichen;
-                    }
-                    else
-                    {
-                        // Ohne Texttrenner
-                        strData = lvDaten.Items[row].Text + strCSV_Trennzeichen;
-                    }
-
-                    // Unterdaten übernehmen (+ Texttrenner falls gewünscht)
-                    for (int column = 1; column < intCols; column++)
+                    // Spaltenüberschriften setzen (+ Texttrenner " einmalig)
+                    strData = string.Empty;
+                    for (int column = 0; column < lvDaten.Columns.Count; column++)
                     {
                         // Mit oder ohne Texttrenner?
                         if (bTexttrenner)
                         {
                             // Mit Texttrenner (") 
-                            strData += '"' + lvDaten.Items[row].SubItems[column].Text + '"' + strCSV_Trennzeichen;
+                            strData += @"""" + lvDaten.Columns[column].Text + '"' + strCSV_Trennzeichen;
                         }
                         else
                         {
                             // Ohne Texttrenner
-                            strData += lvDaten.Items[row].SubItems[column].Text + strCSV_Trennzeichen;
+                            strData += lvDaten.Columns[column].Text + strCSV_Trennzeichen;
                         }
                     }
-
-                    // Same one-character trim as for the header row.
+                    // Removes exactly one character, which is the whole trailing delimiter only when
+                    // it is one character long: "a;b;" becomes "a;b". With no columns strData is empty
+                    // and Remove throws.
                     strData = strData.Remove(strData.Length - 1);
                     sw.WriteLine(strData);
-                }
 
-                sw.Close();
+                    intRows = lvDaten.Items.Count;
+                    // Taken from the first item, so each item needs at least that many subitems.
+                    intCols = lvDaten.Items[0].SubItems.Count;
+
+                    // kopiere Listview-Daten in CSV
+                    for (int row = 0; row < intRows; row++)
+                    {
+
+                        // Hauptdaten übernehmen (+ Texttrenner falls gewünscht)
+                        if (bTexttrenner)
+                        {
+                            // Mit Texttrenner (") 
+                            strData = @"""" + lvDaten.Items[row].Text + '"' + strCSV_Trennzeichen;
+                        }
+                        else
+                        {
+                            // Ohne Texttrenner
+                            strData = lvDaten.Items[row].Text + strCSV_Trennzeichen;
+                        }
+
+                        // Unterdaten übernehmen (+ Texttrenner falls gewünscht)
+                        for (int column = 1; column < intCols; column++)
+                        {
+                            // Mit oder ohne Texttrenner?
+                            if (bTexttrenner)
+                            {
+                                // Mit Texttrenner (") 
+                                strData += '"' + lvDaten.Items[row].SubItems[column].Text + '"' + strCSV_Trennzeichen;
+                            }
+                            else
+                            {
+                                // Ohne Texttrenner
+                                strData += lvDaten.Items[row].SubItems[column].Text + strCSV_Trennzeichen;
+                            }
+                        }
+
+                        // Same one-character trim as for the header row.
+                        strData = strData.Remove(strData.Length - 1);
+                        sw.WriteLine(strData);
+                    }
+                }
+                finally
+                {
+                    sw.Close();
+                }
 
                 if (bMeldung)
                 {
@@ -544,9 +575,9 @@ namespace Briromex.Excel
         {
             string strData;
 
-            int intRows = dgvDaten.RowCount;
-            // With AllowUserToAddRows set, RowCount includes the empty new row. So a grid without
-            // data rows still writes a file, and that row becomes a line of empty fields.
+            int intRows = dgvDaten.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow);
+            // With AllowUserToAddRows set, RowCount includes the empty new row, which is not counted
+            // here: it is not written, and a grid without data rows writes no file.
             if (intRows > 0)
             {
                 int intCols;
@@ -573,7 +604,7 @@ namespace Briromex.Excel
                 strData = strData.Remove(strData.Length - 1);
                 sw.WriteLine(strData);
 
-                intRows = dgvDaten.RowCount;
+                intRows = dgvDaten.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow);
                 intCols = dgvDaten.ColumnCount;
 
                 // kopiere DataGridView-Daten in CSV
