@@ -5,7 +5,8 @@
 // State keys: adresse, mode, temperatur, spannung, drehzahl, pwm, fehler (one character), relais
 // (one digit per relay), eeprom.A; for another address H on the ring bus fremd.H.pwm, fremd.H.eeprom.A
 // and fremd.H.ringbus (15 bytes; its ring-bus data is its PWM, high byte first, then these bytes);
-// stumm=1 makes a silent board.
+// stumm=1 makes a silent board; stoerzeichen=C sends the character C before each reply (a stray byte
+// on the line).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +45,8 @@ static class Board
                 byte[] antwort = port.ReadByte() == chx && Get("stumm") != "1" ? Antwort(payload.ToString(), (byte)chx) : null;
                 if (antwort != null)
                 {
+                    if (state.ContainsKey("stoerzeichen"))
+                        antwort = Encoding.ASCII.GetBytes(state["stoerzeichen"]).Concat(antwort).ToArray();
                     ausgang.Write(antwort, 0, antwort.Length);
                     ausgang.Flush();
                 }

@@ -53,10 +53,15 @@ namespace Tests
         [Fact]
         public void PortThatDoesNotExistStaysClosedAndTheRequestReturns()
         {
+            usb.USBInitialisieren(Port("USB_PORT"));
+            Assert.True(usb.USBEEPROMneuLadenFremdeAdresse(102));
             usb.USBInitialisieren("/dev/kein-COM9");
             usb.Daten_AnschlussOffen = true;
             usb.USBEigeneAdresse();
             Assert.False(usb.Daten_Verbunden);
+            // no answer flag left over from the earlier request
+            Assert.False(usb.Daten_NeueAntwort);
+            Assert.False(usb.USBEEPROMneuLadenFremdeAdresse(102));
         }
 
         [Fact]
@@ -112,6 +117,11 @@ namespace Tests
             int[] iAdressen;
             usb.USBBusScan(out iAdressen);
             Assert.Equal(new int[14].Concat(new[] { 102, 101 }), iAdressen);
+
+            // a stray byte before the reply: the addresses are read from the frame start
+            usb.USBInitialisieren(Port("USB_PORT_STOER"));
+            usb.USBBusScan(out iAdressen);
+            Assert.Equal(new int[14].Concat(new[] { 102, 101 }), iAdressen);
         }
 
         [Fact]
@@ -133,6 +143,11 @@ namespace Tests
             int[] iDaten;
             usb.USBRingbusdatenFremdeAdresse(102, out iDaten);
             Assert.Equal(new[] { 333 >> 8, 333 & 0xff }.Concat(Enumerable.Range(20, 15)).Concat(new[] { 0 }), iDaten);
+
+            // a stray byte before the reply: the data are read from the frame start
+            usb.USBInitialisieren(Port("USB_PORT_STOER"));
+            usb.USBRingbusdatenFremdeAdresse(102, out iDaten);
+            Assert.Equal(new[] { 0, 250 }.Concat(Enumerable.Range(20, 15)).Concat(new[] { 0 }), iDaten);
         }
 
         [Fact]

@@ -198,13 +198,12 @@ namespace Briromex.USBKommunikation
         private void SetText(string text)
         {
             // DataReceived runs on a worker thread, so the text box update is marshalled to the UI
-            // thread. Invoke blocks until the UI thread runs it. If the UI thread is stuck, for
-            // example in the Warten loop, the call still gets through because DoEvents pumps
-            // messages.
+            // thread. BeginInvoke does not wait for the UI thread, so a UI thread that closes the
+            // port, which waits for the receive thread, cannot deadlock with it.
             if (this.textBoxEmpfang.InvokeRequired)
             {
                 SetTextCallback d = new SetTextCallback(SetText);
-                this.Invoke(d, new object[] { text });
+                this.BeginInvoke(d, new object[] { text });
             }
             else
             {
@@ -311,13 +310,12 @@ namespace Briromex.USBKommunikation
                                                     for (i = 0; i < 16; i++)
                                                     {
                                                         // Each address is two bytes, high byte first, read
-                                                        // at fixed offsets from the start of the buffer.
-                                                        // Bytes 5 and 6 hold 0x01 and 0x02 gives 258. The
-                                                        // first pair fills index 15, so the array is stored
-                                                        // in reverse order.
-                                                        iWert = (int)by[5 + i * 2];
+                                                        // from the frame start iStart on. Frame bytes 5 and 6
+                                                        // hold 0x01 and 0x02 gives 258. The first pair fills
+                                                        // index 15, so the array is stored in reverse order.
+                                                        iWert = (int)by[iStart + 5 + i * 2];
                                                         iWert <<= 8;
-                                                        iWert = iWert + by[6 + i * 2];
+                                                        iWert = iWert + by[iStart + 6 + i * 2];
                                                         igVorhandeneBusAdressen[15 - i] = iWert;
                                                     }
 
@@ -391,7 +389,7 @@ namespace Briromex.USBKommunikation
                                                             // copies out 18 of them.
                                                             for (i = 0; i < 17; i++)
                                                             {
-                                                                iWert = (int)by[7 + i];
+                                                                iWert = (int)by[iStart + 7 + i];
                                                                 igRingbusdatenFremdeAdresse[i] = iWert;
                                                             }
 
@@ -442,9 +440,10 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 9)
                             {
                                 str = serialPort1.ReadExisting();
-                                // The text is split on the frame start. Only the first piece is
-                                // parsed, and any further frame in the same read is discarded.
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                // Bytes before the first frame start are dropped and the rest is
+                                // split on the frame start. Only the first piece is parsed, and any
+                                // further frame in the same read is discarded.
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 // A short first piece leaves Antwortart unchanged, and those
                                 // characters have already been consumed.
                                 if (strAntwort[0].Length >= 8)
@@ -486,7 +485,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 7)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 6)
                                 {
                                     str = strAntwort[0];
@@ -520,7 +519,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 8)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 7)
                                 {
                                     str = strAntwort[0];
@@ -555,7 +554,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 7)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 6)
                                 {
                                     str = strAntwort[0];
@@ -590,7 +589,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 11)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 10)
                                 {
                                     str = strAntwort[0];
@@ -634,7 +633,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 11)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 10)
                                 {
                                     str = strAntwort[0];
@@ -676,7 +675,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 10)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 9)
                                 {
                                     str = strAntwort[0];
@@ -715,7 +714,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 11)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 10)
                                 {
                                     str = strAntwort[0];
@@ -757,7 +756,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 11)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 10)
                                 {
                                     str = strAntwort[0];
@@ -882,7 +881,7 @@ namespace Briromex.USBKommunikation
                             if (iLaenge >= 11)
                             {
                                 str = serialPort1.ReadExisting();
-                                strAntwort = str.Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
+                                strAntwort = str.Substring(str.IndexOf('<') + 1).Split(new char[] { '<' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (strAntwort[0].Length >= 10)
                                 {
                                     str = strAntwort[0];
@@ -1468,6 +1467,8 @@ namespace Briromex.USBKommunikation
 
             catch
             {
+                // The request failed, so an answer flag from an earlier request must not stand.
+                stuctUSBDaten.bNeueAntwort = false;
                 USBComPortSchliesen();
             }
 
@@ -1578,6 +1579,7 @@ namespace Briromex.USBKommunikation
 
             catch
             {
+                stuctUSBDaten.bNeueAntwort = false;
             }
 
         }//Ende von USBdoSendString
