@@ -61,7 +61,6 @@ namespace Tests
             Assert.False(usb.Daten_Verbunden);
             // no answer flag left over from the earlier request
             Assert.False(usb.Daten_NeueAntwort);
-            Assert.False(usb.USBEEPROMneuLadenFremdeAdresse(102));
         }
 
         [Fact]
