@@ -313,7 +313,7 @@ namespace Briromex.USBKommunikation
                                                         // from the frame start iStart on. Frame bytes 5 and 6
                                                         // hold 0x01 and 0x02 gives 258. The first pair fills
                                                         // index 15, so the array is stored in reverse order.
-                                                        iWert = (int)by[iStart + 5 + i * 2];
+                                                        iWert = by[iStart + 5 + i * 2];
                                                         iWert <<= 8;
                                                         iWert = iWert + by[iStart + 6 + i * 2];
                                                         igVorhandeneBusAdressen[15 - i] = iWert;
@@ -389,7 +389,7 @@ namespace Briromex.USBKommunikation
                                                             // copies out 18 of them.
                                                             for (i = 0; i < 17; i++)
                                                             {
-                                                                iWert = (int)by[iStart + 7 + i];
+                                                                iWert = by[iStart + 7 + i];
                                                                 igRingbusdatenFremdeAdresse[i] = iWert;
                                                             }
 
@@ -826,7 +826,7 @@ namespace Briromex.USBKommunikation
                                                             {
                                                                 // The value is two raw bytes, high byte first. Bytes
                                                                 // 0x03 and 0xE8 give 1000.
-                                                                iWert = (int)by[iStart + 8];
+                                                                iWert = by[iStart + 8];
                                                                 iWert <<= 8;
                                                                 iWert += by[iStart + 9];
 
@@ -1381,10 +1381,10 @@ namespace Briromex.USBKommunikation
                 // The XOR starts at index 1, so the leading count character is left out. strSender
                 // must have at least two characters, or the index throws and the catch closes the
                 // port.
-                int chx = (int)strSender[1]; //Errechnung X-Oder, ohne erstes Zeichen und letztes Zeichen
+                int chx = strSender[1]; //Errechnung X-Oder, ohne erstes Zeichen und letztes Zeichen
                 for (int x = 2; x < strSender.Length; x++)
                 {
-                    chx ^= (int)strSender[x];
+                    chx ^= strSender[x];
                 }
 
                 // A checksum equal to 0x3e would match the '>' that starts the frame, so it is
@@ -1594,7 +1594,7 @@ namespace Briromex.USBKommunikation
             // covers indexes 1..6 and checks index 7.
             for (int x = iStart; x < iStart + iLaenge - 1; x++)
             {
-                chx ^= (int)strDaten[x];
+                chx ^= strDaten[x];
             }
 
             // A computed value of 0x3c is mapped to 64, mirroring the 0x3e rule on sending. The
@@ -1604,7 +1604,7 @@ namespace Briromex.USBKommunikation
                 chx = 64;
             }
 
-            char cXO = Convert.ToChar(strDaten[iStart + iLaenge - 1]);
+            char cXO = strDaten[iStart + iLaenge - 1];
             if (cXO == chx)
             {
                 bAntwort = true;
@@ -1623,7 +1623,7 @@ namespace Briromex.USBKommunikation
             // 50-byte buffer, and an XOR with 0 leaves the result unchanged.
             for (int x = iStart; x < iStart + iLaenge - 1; x++)
             {
-                chx ^= (int)byDaten[x];
+                chx ^= byDaten[x];
             }
 
             char cXO = Convert.ToChar(byDaten[iStart + iLaenge - 1]);
