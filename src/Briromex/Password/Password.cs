@@ -56,8 +56,8 @@ namespace Briromex.Password
 
         private void textBox1_KeyDown(object sender, KeyEventArgs e)
         {
-            // 13 is the Enter key, which confirms just like button2.
-            if (e.KeyValue == 13)
+            // The Enter key confirms just like button2.
+            if (e.KeyCode == Keys.Enter)
             {
                 this.bOK = true;
                 this.Close();
