@@ -96,8 +96,7 @@ namespace Briromex.Excel
         // CSV-Datei in Listview holen (Jet-Driver)
         public void GetCsvFileInListview(string strFilename, ListView lv)
         {
-            var DS = new DataSet();
-            DS = GetCsvFileInDataset(strFilename);
+            var DS = GetCsvFileInDataset(strFilename);
             this.FillDatasetInListView(DS, lv);
         }
 
